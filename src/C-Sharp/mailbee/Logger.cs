@@ -54,6 +54,7 @@ namespace Logging
             {
                 NameValueCollection appSettings = ConfigurationManager.AppSettings;
                 enabled = Convert.ToBoolean(appSettings.Get(Tokens.ENABLED));
+                verbosity = Convert.ToInt32(appSettings.Get(Tokens.LOGGER_VERBOSITY));
 
                 location = new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName + Tokens.BACKSLASH + Tokens.LOGFILE;
             }
