@@ -17,8 +17,8 @@ using AnnotationEngine.API.Phrase;
 using AnnotationEngine.Domain.Engine;
 using AnnotationEngine.API.Types;
 using System.Timers;
-using System.Data.Objects;
-using System.Data.EntityClient;
+using System.Data.Entity.Core.Objects;
+using System.Data.Entity.Core.EntityClient;
 using NortaNex;
 using Holders;
 using Logging;
@@ -68,7 +68,7 @@ namespace NortaNex
 
         private static bool IsFullLicense()
         {
-            return (LicenseHolder.GetCurrent().GetLicenseType() == Licensing.LicenseLevel.Full);
+            return (LicenseHolder.GetCurrent().GetLicenseType() == l.LicenseLevel.Full);
         }
         
         private static bool ValidateAgainstExpiryDate()
@@ -356,7 +356,7 @@ namespace MessageProcessing
                                         int pos = processedPhrase.ToLower().IndexOf(labelTokens);
                                         if (pos > -1)                                       // We have a label
                                         {
-                                            int posEnd = processedPhrase.IndexOf(labelTokensEnd, pos + 1);
+                                            int posEnd = processedPhrase.IndexOf(labelTokensEnd, pos + labelTokens.Length);
                                             if (posEnd > -1)
                                             { 
                                                 label = processedPhrase.Substring(pos+ labelTokens.Length, posEnd - pos - labelTokens.Length);
