@@ -1,7 +1,7 @@
 using System;
-using System.Data.EntityClient;
-using System.Data.Objects;
-using System.Data.Objects.DataClasses;
+using System.Data.Entity.Core.EntityClient;
+using System.Data.Entity.Core.Objects;
+using System.Data.Entity.Core.Objects.DataClasses;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 
@@ -28,7 +28,7 @@ namespace NortaNex.Data
         }
     
         public void AddToUsers(Users users) {
-            base.AddObject("Users2", users);
+            base.AddObject("Users", users);
         }
     }
     #endregion
