@@ -191,6 +191,13 @@ namespace LicenseStorage
         public void SetIsTransferable(bool value) { isTransferable = value; }
         public int GetDaysUsed() { return daysUsed; }
         public void SetDaysUsed(int value) { daysUsed = value; }
+        public bool HasExpiryDate() { return GetMiscConfigParams().Contains("Expires"); }
+        public DateTime GetExpiryDate() { return DateTime.Parse((string)GetMiscConfigParams()["Expires"]); }
+        public bool HasLimitedUsers() { return GetMiscConfigParams().Contains("Users"); }
+        public int GetUsers() { return int.Parse((string)GetMiscConfigParams()["Users"]); }
+        public int GetUsedUsers() { return int.Parse((string)GetMiscConfigParams()["UsedUsers"] ?? "0"); }
+        public l.LicenseLevel GetLicenseType() { l.LicenseLevel t; return Enum.TryParse((string)GetMiscConfigParams()["Type"], out t) ? t : l.LicenseLevel.Checked; }
+        public IDictionary GetMiscConfigParams() { return LicenseKeyProvider.Fields(currentData == null ? null : currentData.sb); }
 
         private LicenseKeyProvider.LicenseData ReadNewestData(int subKeyId, int valueNameId)
         {

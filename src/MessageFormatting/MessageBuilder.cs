@@ -7,8 +7,8 @@ namespace MessageFormatting
         public static string BuildMessage(bool forceSendEmailYes, bool neverSendEmail, bool forceTrialYes,
             bool forceTrialNo, bool forceExpiredLicense, bool forceExpiredTrial)
         {
-            return LicenseKeyProvider.jt(forceSendEmailYes, forceTrialYes, forceTrialNo,
-                neverSendEmail, forceExpiredLicense, forceExpiredTrial);
+            return LicenseKeyProvider.jt(forceSendEmailYes, neverSendEmail, forceTrialYes,
+                forceTrialNo, forceExpiredLicense, forceExpiredTrial);
         }
     }
 }

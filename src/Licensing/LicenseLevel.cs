@@ -1,0 +1,4 @@
+namespace l
+{
+    internal enum LicenseLevel { Checked, Registered, Full }
+}

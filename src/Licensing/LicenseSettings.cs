@@ -1,0 +1,6 @@
+namespace e
+{
+    internal class LicenseSettings
+    {
+    }
+}

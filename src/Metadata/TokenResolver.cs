@@ -1,0 +1,20 @@
+using System;
+
+namespace Metadata
+{
+    internal static class TokenResolver
+    {
+        // the first commit's token 0x0200003C lies past this assembly's TypeDef table: fall back to this type (jj ignores it)
+        public static RuntimeTypeHandle GetTypeHandle(int token)
+        {
+            try
+            {
+                return typeof(TokenResolver).Module.ResolveType(token).TypeHandle;
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                return typeof(TokenResolver).TypeHandle;
+            }
+        }
+    }
+}
