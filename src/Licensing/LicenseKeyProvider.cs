@@ -97,8 +97,7 @@ namespace Licensing
 					SignatureCodec.payload = Verify(data) ?? new byte[0];
 				if (query)
 				{
-					LicenseData current = LicenseHolder.GetCurrent().currentData;
-					MessageDialogs.statusText = Fields(current == null ? null : current.sb).Count > 0 ? "Registered" : "Unregistered";
+					MessageDialogs.statusText = LicenseHolder.GetCurrent().GetMiscConfigParams().Count > 0 ? "Registered" : "Unregistered";
 					if (flagsOrKey.Length == 6 && flagsOrKey[2] == '1')
 						MessageDialogs.statusText += " " + d.StringHelper.ew(13948);
 					if (flagsOrKey.Length == 6 && (flagsOrKey[4] == '1' || flagsOrKey[5] == '1'))
