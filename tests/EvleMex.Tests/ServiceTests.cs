@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Logging;
 using NortaNex;
 using NUnit.Framework;
@@ -78,6 +79,26 @@ namespace EvleMex.Tests
             SetLogger(false, 6);
             OnTimer(1);
             Assert.IsFalse(File.Exists(LogFile));
+        }
+
+        [Test]
+        public void LogValueThatDoesNotParseIsWrittenToTheLogAsAWarning()
+        {
+            string folder = Path.GetDirectoryName(LogFile);
+            string config = Path.Combine(folder, "unparsed.config");
+            string enabled = "key=\"" + Tokens.ENABLED + "\" value=";
+            File.WriteAllText(config, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile).Replace(enabled + "\"true\"", enabled + "\"yes\""));
+            AppDomain domain = AppDomain.CreateDomain("unparsed", null, new AppDomainSetup { ApplicationBase = folder, ConfigurationFile = config });
+            try
+            {
+                domain.DoCallBack(() => RuntimeHelpers.RunClassConstructor(typeof(Logger).TypeHandle));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+
+            StringAssert.StartsWith(Tokens.VERBOSITY + Literals.FailedToLoadConfig.Split('{')[0], File.ReadAllLines(LogFile).Last());
         }
 
         [Test]

@@ -25,6 +25,8 @@ namespace Logging
             location = string.Empty;
             verbosity = 6;
 
+            location = new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName + Tokens.BACKSLASH + Tokens.LOGFILE;
+
             eventLog = new EventLog();
 
             bool sourceExists = false;
@@ -55,8 +57,6 @@ namespace Logging
                 NameValueCollection appSettings = ConfigurationManager.AppSettings;
                 enabled = Convert.ToBoolean(appSettings.Get(Tokens.ENABLED));
                 verbosity = Convert.ToInt32(appSettings.Get(Tokens.LOGGER_VERBOSITY));
-
-                location = new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName + Tokens.BACKSLASH + Tokens.LOGFILE;
             }
             catch(FormatException exc)         //bool conversion issue 
             {
