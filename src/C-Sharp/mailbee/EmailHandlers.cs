@@ -43,8 +43,16 @@ namespace NortaNex
         private Pop3 Open()
         {
             Pop3 pop = new Pop3();
-            pop.Connect(config.IncomingMailServer, config.IncomingMailPort,
-                config.IncomingMailAuthentication == IncomingMailServerAuthenticationType.Auto ? config.IncomingMailUser : null, config.IncomingMailPassword);
+            try
+            {
+                pop.Connect(config.IncomingMailServer, config.IncomingMailPort,
+                    config.IncomingMailAuthentication == IncomingMailServerAuthenticationType.Auto ? config.IncomingMailUser : null, config.IncomingMailPassword);
+            }
+            catch
+            {
+                pop.Dispose();
+                throw;
+            }
             return pop;
         }
     }
