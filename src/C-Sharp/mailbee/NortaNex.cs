@@ -541,6 +541,7 @@ namespace NortaNex
         private IIncomingEmailHandler incomingEmailHandler = null;
         private Timer timer                                = null;
         public static bool forbidShutdown                  = false;
+        private bool stopped                               = false;
         private int consecutiveErrors;
         private int maxErrors;
         private MessageProcessing.MessageProcessor     _pdfRetrieverEditor;
@@ -640,7 +641,7 @@ namespace NortaNex
 
             Logger.Log(Literals.TimerTriggered, 4);
 
-            // Perform task, and ensure that we re-enable the timer afterwards
+            // Perform task, and ensure that we re-enable the timer afterwards unless the service stopped
             try
             {
                 // This method checks the messages and replies when required
@@ -674,7 +675,7 @@ namespace NortaNex
             }
             finally
             {
-                timer.Enabled = true;
+                timer.Enabled = !stopped;
             }
         }
 
@@ -683,6 +684,7 @@ namespace NortaNex
 
             
             // Stop the timer
+            stopped = true;
             timer.Enabled = false;
 
             // Give any spawned processes some time 
