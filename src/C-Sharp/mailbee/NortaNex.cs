@@ -245,6 +245,7 @@ namespace MessageProcessing
 
                 try
                 {
+                    message.Dispose();
                     message = incomingEmailHandler.GetNextMessage();
                 }
                 catch (MailBeeException exc)
