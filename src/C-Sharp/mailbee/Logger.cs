@@ -22,10 +22,8 @@ namespace Logging
         {
             eventLog = null;
             enabled = true;
-            location = string.Empty;
-            verbosity = 6;
-
             location = new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName + Tokens.BACKSLASH + Tokens.LOGFILE;
+            verbosity = 6;
 
             eventLog = new EventLog();
 
