@@ -4,7 +4,7 @@ namespace Metadata
 {
     internal static class TokenResolver
     {
-        // the first commit's token 0x0200003C lies past this assembly's TypeDef table: fall back to this type (jj ignores it)
+        // token 0x0200003C lies past this assembly's TypeDef table: fall back to this type (jj ignores it)
         public static RuntimeTypeHandle GetTypeHandle(int token)
         {
             try
